@@ -28,6 +28,7 @@ namespace Meldator.NeoRetroBox
         protected override void OnSetup()
         {
             base.OnSetup();            
+            PhotonNetwork.AddCallbackTarget(this);
             
             // register custom types
             PhotonPeer.RegisterType(
