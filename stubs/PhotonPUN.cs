@@ -61,7 +61,7 @@ public static class PhotonNetwork
     public static bool CreateRoom(string roomName)
     {
         if (!Ready) return false;
-        if (CloudRooms.TryAdd(roomName, new Room { Name = roomName })) Enter(roomName, t => t.OnCreatedRoom());
+        if (CloudRooms.TryAdd(roomName, new Room { Name = roomName })) Enter(roomName, true);
         else Call(t => t.OnCreateRoomFailed(32766, "Game already exists"));
         return true;
     }
@@ -69,16 +69,16 @@ public static class PhotonNetwork
     public static bool JoinRoom(string roomName)
     {
         if (!Ready) return false;
-        if (CloudRooms.ContainsKey(roomName)) Enter(roomName, t => { });
+        if (CloudRooms.ContainsKey(roomName)) Enter(roomName, false);
         else Call(t => t.OnJoinRoomFailed(32758, "Game does not exist"));
         return true;
     }
 
-    static void Enter(string roomName, Action<MonoBehaviourPunCallbacks> created)
+    static void Enter(string roomName, bool created)
     {
         CurrentRoom = CloudRooms[roomName];
         CurrentRoom.Players.Add(LocalPlayer);
-        Call(created);
+        if (created) Call(t => t.OnCreatedRoom());
         Call(t => t.OnJoinedRoom());
     }
 }
