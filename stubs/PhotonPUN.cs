@@ -22,7 +22,6 @@ public static class PhotonNetwork
     public static TypedLobby CurrentLobby { get; private set; }
     public static Room CurrentRoom { get; private set; }
     public static bool InRoom => CurrentRoom != null;
-    public static int CountOfPlayers => CloudRooms.Values.Sum(r => r.PlayerCount);
     internal static readonly List<object> Targets = new();
     static bool connected;
     static bool Ready => connected && !InRoom;

@@ -75,7 +75,7 @@ namespace Meldator.NeoRetroBox.Example
 
         public override void OnJoinedRoom()
         {
-            Debug.Log($"OnJoinedRoom '{PhotonNetwork.CurrentRoom.Name}' PlayerCount={PhotonNetwork.CountOfPlayers}");
+            Debug.Log($"OnJoinedRoom '{PhotonNetwork.CurrentRoom.Name}' PlayerCount={PhotonNetwork.CurrentRoom.PlayerCount}");
         }
         
         public override void OnJoinRoomFailed(short returnCode, string message)
