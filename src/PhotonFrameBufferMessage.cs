@@ -18,7 +18,7 @@ namespace Meldator.NeoRetroBox
         public static object Deserialize(StreamBuffer inStream, short length)
         {
             var data = new PhotonFrameBufferMessage();
-            int size = Math.Max(0, Math.Min((int)length, inStream.Length - inStream.Position));
+            int size = Math.Max(0, Math.Min(length, inStream.Length - inStream.Position));
             data.bytes = new byte[size];
             int read = size > 0 ? inStream.Read(data.bytes, 0, size) : 0;
             data.length = (short)Math.Max(0, read);
